@@ -1,0 +1,34 @@
+using System.Windows.Forms;
+using DirectShowLib;
+
+namespace H264TS_Cutter.From
+{
+    interface IVideo
+    {
+        void SetTSFilename(string tsFilename);
+        void SetTrackbar(TrackBar bar);
+        void SetScrollbar(ScrollBar bar);
+        /// <summary>
+        /// Position is in seconds, not frames; multiply a frame index by TimePerFrame first.
+        /// </summary>
+        void SeekTo(double seekPosition); // in Sekunden
+        double GetPosition(); // in Sekunden
+        /// <summary>
+        /// At 25 frames per second this is 0.04 seconds.
+        /// </summary>
+        double TimePerFrame { get; }// Zeit eines Frames in Sekunden
+
+        int Width { get; }     // width of the video in pixels
+        int Height { get; }    // height of the video in pixels
+
+        void PlayPause();
+        void Dispose();
+        void CloseClip();
+        /// <summary>
+        /// Returned in seconds like the position.
+        /// </summary>
+        double GetDuration();
+        void RefreshVideoSize();
+    }
+
+}
