@@ -61,7 +61,7 @@ namespace TransportPacket
                     section_length |= (TSarray[patOffset + 2]);
 
                     int programStart = patOffset + 7;
-                    for (int i = 1; i < section_length - 4; i += 4)
+                    for (int i = 1; i < section_length - 8; i += 4)
                     {
                         int program_number = TSarray[programStart + i] << 8;
                         program_number |= TSarray[programStart + i + 1];

@@ -55,7 +55,7 @@ namespace TransportPacket
                 return 0;
 
             long pcr = (((long)(0xff & array[offset]) << 25) | ((long)(0xff & array[offset + 1]) << 17)
-                | ((long)(0xfe & array[offset + 2]) << 9) | ((long)(0xff & array[offset + 3]) << 1) | ((long)(1 & array[offset + 4]) >> 1));
+                | ((long)(0xff & array[offset + 2]) << 9) | ((long)(0xff & array[offset + 3]) << 1) | ((long)(0x80 & array[offset + 4]) >> 7));
 
             if (trim)
                 pcr &= 0x00000000ffffffff;

@@ -15,7 +15,8 @@ namespace TransportPacket
         B_Frame,
         P_Frame,
         I_Frame,
-        IDR_Frame
+        IDR_Frame,
+        IDRandIFrame
     }
 
     public class TransportPacket 
