@@ -12,7 +12,6 @@ namespace H264TS_Cutter
   /// </summary>
   internal class DsWrapperVideo : From.IVideo
   {
-    private IGraphBuilder graphBuilder;
     private IMediaControl mediaControl;
     private IMediaPosition mediaPosition;
     private IBasicVideo basicVideo;
@@ -37,7 +36,7 @@ namespace H264TS_Cutter
         MessageBox.Show("DsWrapperVideo: File not exits (" + tsFilename + ")");
         return;
       }
-      graphBuilder = (IGraphBuilder)new FilterGraph();
+      IGraphBuilder graphBuilder = (IGraphBuilder)new FilterGraph();
       DsError.ThrowExceptionForHR(graphBuilder.RenderFile(tsFilename, null));
       mediaControl = (IMediaControl)graphBuilder;
       mediaPosition = (IMediaPosition)graphBuilder;
@@ -233,7 +232,6 @@ namespace H264TS_Cutter
       mediaControl.Stop();
       videoWindow.put_Visible(OABool.False);
       videoWindow.put_Owner(IntPtr.Zero);
-      graphBuilder = null;
       mediaControl = null;
       mediaPosition = null;
       basicVideo = null;
