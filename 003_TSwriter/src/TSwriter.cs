@@ -205,14 +205,14 @@ namespace TSwriter
 
             if (aktTP.PCR_Flag)
             {
-                // Until the first PCR has been rewritten the PCR base is 270000; after
-                // SetInitToCurrent it is the last PCR written.
+                // The PCR is shifted on the same base as the PTS of its PID, so that it keeps its
+                // distance to that PTS across joins. A PID without PTS takes initPCR: 270000 until
+                // the first PCR has been rewritten, after SetInitToCurrent the last PCR written.
                 if (aktPCR == -1)
                 {
                     initPCR = 270000;
                 }
-                // The PCR is shifted with addPTS and cutStartPTS, the same values used for PTS.
-                aktTP.setPCR(initPCR + aktTP.getPCR() + addPTS - cutStartPTS);
+                aktTP.setPCR((initPTS.ContainsKey(aktTP.PID) ? initPTS[aktTP.PID] : initPCR) + aktTP.getPCR() + addPTS - cutStartPTS);
                 aktPCR = aktTP.getPCR();
             }
 

@@ -11,9 +11,9 @@ namespace H264TSCutter.Tests
 {
     public class LibraryTests
     {
-        private static TP VideoPacket(char type, long pts)
+        private static TP VideoPacket(char type, long pts, long pcr = -1)
         {
-            return new TP(TsBuilder.Packet(TsBuilder.VideoPID, true, 5, pts, TsBuilder.Pes(0xE0, pts, pts - 3600, TsBuilder.Nal(type))));
+            return new TP(TsBuilder.Packet(TsBuilder.VideoPID, true, 5, pcr == -1 ? pts : pcr, TsBuilder.Pes(0xE0, pts, pts - 3600, TsBuilder.Nal(type))));
         }
 
         [Fact]
@@ -132,16 +132,17 @@ namespace H264TSCutter.Tests
             string file = Path.Combine(TsBuilder.NewFolder() + ".ts");
             TSwriter.TSwriter writer = Writer(file, null);
             writer.SetCutPTSandDTS(900000, 896400, 903600, 900000);
-            writer.Write(VideoPacket('D', 900000), 0, 0);
-            writer.Write(VideoPacket('P', 903600), 0, 0);
+            // the PCR runs 63000 below the PTS, as in most recordings
+            writer.Write(VideoPacket('D', 900000, 837000), 0, 0);
+            writer.Write(VideoPacket('P', 903600, 840600), 0, 0);
             writer.SetInitToCurrent();
             writer.SetCutPTSandDTS(2000000, 1996400, 2000000, 1996400);
-            writer.Write(VideoPacket('D', 2000000), 3600, 3600);
+            writer.Write(VideoPacket('D', 2000000, 1937000), 3600, 3600);
             writer.Close();
             var packets = TsBuilder.ReadAll(file);
             Assert.Equal(new long[] { 270000, 273600, 277200 }, packets.Select(p => p.Pes.getPTS()));
             Assert.Equal(new long[] { 100000, 103600, 107200 }, packets.Select(p => p.Pes.getDTS()));
-            Assert.Equal(new long[] { 270000, 273600, 277200 }, packets.Select(p => p.getPCR()));
+            Assert.Equal(new long[] { 207000, 210600, 214200 }, packets.Select(p => p.getPCR()));
         }
 
         [Fact]

@@ -16,8 +16,8 @@ namespace H264TSCutter.Tests
     {
         public const long PmtPID = 0x1000, VideoPID = 0x100, AudioPID = 0x101, DataPID = 0x1FF;
         public const long FirstPTS = 900000, Step = 3600;
-        /// <summary>Frame k has type Gop[k % 10]: D IDR, I, P, B.</summary>
-        public const string Gop = "DBBPBIBBPP";
+        /// <summary>Frame k has type Gop[k % 20]: D IDR, S IDR slice in the packet of its SPS, I, P, B.</summary>
+        public const string Gop = "DBBPBIBBPPSBBPBIBBPP";
 
         public static byte[] Packet(long pid, bool start, int cc, long pcr, byte[] payload)
         {
@@ -62,6 +62,7 @@ namespace H264TSCutter.Tests
             switch (type)
             {
                 case 'D': return new byte[] { 0, 0, 0, 1, 0x67, 0x42, 0, 0, 0, 1, 0x68, 0xCE };
+                case 'S': return Nal('D').Concat(Nal('I')).ToArray();
                 case 'I': return new byte[] { 0, 0, 0, 1, 0x65 };
                 case 'P': return new byte[] { 0, 0, 0, 1, 0x61 };
                 default: return new byte[] { 0, 0, 0, 1, 0x01 };
@@ -93,7 +94,7 @@ namespace H264TSCutter.Tests
             for (int k = 0; k < frames; k++)
             {
                 long pts = FirstPTS + step * k;
-                packets.Add(Packet(VideoPID, true, videoCC++, pts - step, Pes(0xE0, pts, pts - step, Nal(Gop[k % 10]))));
+                packets.Add(Packet(VideoPID, true, videoCC++, pts - step, Pes(0xE0, pts, pts - step, Nal(Gop[k % Gop.Length]))));
                 for (int i = 1; i < videoPackets; i++)
                 {
                     packets.Add(Packet(VideoPID, false, videoCC++, -1, new byte[0]));

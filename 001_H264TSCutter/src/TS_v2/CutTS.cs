@@ -87,7 +87,7 @@ namespace H264TS_Cutter.TS_v2
             frame.Offset = offset;
             frame.PTS = packet.Pes.getPTS();
             frame.DTS = packet.Pes.getDTS();
-            frame.Type = packet.Frame;
+            frame.Type = packet.IsIDR ? FrameType.IDR_Frame : packet.Frame;
             frames.Add(frame);
           }
           offset = reader.Position;
@@ -122,9 +122,12 @@ namespace H264TS_Cutter.TS_v2
           cutIn = i;
         }
       }
-      if (cutIn == -1)
+      for (int i = 0; cutIn == -1 && i < frames.Count; i++)
       {
-        cutIn = frames.FindIndex(f => FitsFrameType(f.Type, Setting.Instanz.CutInFrameType));
+        if (FitsFrameType(frames[i].Type, Setting.Instanz.CutInFrameType))
+        {
+          cutIn = i;
+        }
       }
 
       int cutOut = frames.Count;
