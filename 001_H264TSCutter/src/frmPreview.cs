@@ -148,6 +148,7 @@ namespace H264TS_Cutter
 
         private void butPlay_Click(object sender, EventArgs e)
         {
+            bool prevSplittMode = Setting.Instanz.SplittOutput;
             try
             {
                 // This stops a second cut from starting while one is running; finally re-enables
@@ -163,14 +164,12 @@ namespace H264TS_Cutter
                 // stored preview list, so that list is not emptied.
                 prjCutPoints.cutPoint.Clear();
                 prjCutPoints.cutPoint = this.previewCutPoints[this.comboList.SelectedIndex];
-                bool prevSplittMode = Setting.Instanz.SplittOutput;
                 // The preview must come out as one file at the fixed temp path that is played
-                // below.
+                // below; finally sets the split mode back, also after an error.
                 Setting.Instanz.SplittOutput = false; //preview ignore this mode
-                new CutTS(prjCutPoints, this.parentFenster, Path.Combine(Path.GetTempPath(), "h264ts_cutter_preview.ts"));
-                Setting.Instanz.SplittOutput = prevSplittMode; //reset
-                // The previous clip is released before the rewritten temp file is loaded.
+                // The previous clip is released before the temp file is rewritten.
                 this.video.CloseClip();
+                new CutTS(prjCutPoints, this.parentFenster, Path.Combine(Path.GetTempPath(), "h264ts_cutter_preview.ts"));
                 this.video.SetTSFilename(Path.Combine(Path.GetTempPath(), "h264ts_cutter_preview.ts"));
                 this.video.PlayPause();
             }
@@ -181,6 +180,7 @@ namespace H264TS_Cutter
             }
             finally
             {
+                Setting.Instanz.SplittOutput = prevSplittMode; //reset
                 this.butPlay.Enabled = true;
             }
         }

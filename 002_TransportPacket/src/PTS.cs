@@ -126,7 +126,7 @@ namespace TransportPacket
         /// <returns></returns>
         private static bool isInArray(byte[] array, byte[] value)
         {
-            for (int i = 0; i < array.Length - value.Length; i++)
+            for (int i = 0; i <= array.Length - value.Length; i++)
             {
                 bool vorhanden = true;
                 for (int j = 0; j < value.Length; j++)

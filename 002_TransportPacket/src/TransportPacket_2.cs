@@ -339,7 +339,7 @@ namespace TransportPacket
             TSPacketArray[1] = (byte)(((pid >> 8) & 0x1F)|(TSPacketArray[1] & 0xE0)); //loesche alte PID, uebernehme Error_Indicator und Payload_Start-Indicator
             TSPacketArray[2] = (byte)(pid);
                                      
-            this.pid[0] = this.TsPacketArray[1];
+            this.pid[0] = (byte)(this.TsPacketArray[1] & 0x1F);
             this.pid[1] = this.TsPacketArray[2];
         }
            
@@ -373,14 +373,14 @@ namespace TransportPacket
 
         public TransportPacket Clone()
         {
-            return new TransportPacket(this.TsPacketArray);
+            return new TransportPacket((byte[])this.TsPacketArray.Clone());
         }
 
 #endregion
 
         private void checkFrameType()
         {
-            for (int i = 0; i < this.TsPacketArray.Length - 5; i++)
+            for (int i = 0; i <= this.TsPacketArray.Length - 5; i++)
             {
                 if (TsPacketArray[i + 0] == hexH264ParameterSet[0] &&
                     TsPacketArray[i + 1] == hexH264ParameterSet[1] &&
@@ -391,6 +391,7 @@ namespace TransportPacket
                 {
                     this.isIDR = true;
                     this.frame = FrameType.IDR_Frame;
+                    return;
                 }
 
                 if (TsPacketArray[i + 0] == hexH264PictureSet[0] &&
@@ -402,6 +403,7 @@ namespace TransportPacket
                 {
                     this.isIDR = true;
                     this.frame = FrameType.IDR_Frame;
+                    return;
 
                 }
 
@@ -507,14 +509,14 @@ namespace TransportPacket
         public static TransportPacket CreatePCRTS(long pid, short cc, long pcrTime)
         {
             if (cc < 0 || cc > ContinuityCounterMaxValue)
-                new ArgumentOutOfRangeException("CC is not between 0 and 15");
+                throw new ArgumentOutOfRangeException("CC is not between 0 and 15");
             
 
             byte[] tsPacket = new byte[TSPacketLenght];
             tsPacket[0] = 0x47;
             tsPacket[1] = (byte)((pid >> 8) & (0x1F));
             tsPacket[2] = (byte)(pid);
-            tsPacket[3] = 0x20;
+            tsPacket[3] = (byte)(0x20 | cc);
             tsPacket[4] = 0xB7;
             tsPacket[5] = 0x10;
 
@@ -567,7 +569,7 @@ namespace TransportPacket
 
         private static bool isInArray(byte[] array, byte[] value)
         {
-            for (int i = 0; i < array.Length - value.Length; i++)
+            for (int i = 0; i <= array.Length - value.Length; i++)
             {
                 bool vorhanden = true;
                 for (int j = 0; j < value.Length; j++)

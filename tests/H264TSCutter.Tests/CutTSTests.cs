@@ -60,7 +60,7 @@ namespace H264TSCutter.Tests
             Assert.DoesNotContain(packets, p => p.PID == TsBuilder.DataPID);
             List<TP> video = packets.Where(p => p.HasPES && p.Pes.StreamID == 0xE0).ToList();
             // frames 5 (I) to 12 and 20 (IDR) to 25, less the B frames after each cut-in frame
-            Assert.Equal(new[] { FrameType.I_Frame, FrameType.P_Frame, FrameType.P_Frame, FrameType.I_Frame, FrameType.B_Frame, FrameType.B_Frame,
+            Assert.Equal(new[] { FrameType.I_Frame, FrameType.P_Frame, FrameType.P_Frame, FrameType.IDR_Frame, FrameType.B_Frame, FrameType.B_Frame,
                 FrameType.IDR_Frame, FrameType.P_Frame, FrameType.B_Frame, FrameType.I_Frame }, video.Select(p => p.Frame).ToArray());
             Assert.Equal(new long[] { 270000, 280800, 284400, 288000, 291600, 295200, 298800, 309600, 313200, 316800 },
                 video.Select(p => p.Pes.getPTS()));

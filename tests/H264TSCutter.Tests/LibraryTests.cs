@@ -34,6 +34,7 @@ namespace H264TSCutter.Tests
             packet.setPID(0x1234);
             packet.setContinuityCounter(14);
             packet.setPesStreamID(0xC0);
+            packet.Clone().setPID(0x100);
             TP again = new TP(packet.TsPacketArray);
             Assert.Equal(8589934000, again.Pes.getPTS());
             Assert.Equal(123456, again.Pes.getDTS());

@@ -100,6 +100,16 @@ namespace H264TSCutter.Tests
                 DirectShowLib.FilterState state;
                 ((DirectShowLib.IMediaControl)Field(video, "mediaControl")).GetState(0, out state);
                 Assert.Equal(DirectShowLib.FilterState.Running, state);
+
+                // a preview that fails on a moved stream leaves the split mode for the real cut
+                project.cutPoint[0].TsFilename = ts + ".moved";
+                Setting.Instanz.SplittOutput = true;
+                using (frmPreview failing = new frmPreview(project, main))
+                {
+                    failing.Show();
+                    Assert.Equal(1, TsBuilder.CountMessageBoxes(() => ((Button)Field(failing, "butPlay")).PerformClick()));
+                }
+                Assert.True(Setting.Instanz.SplittOutput);
             }
         }
 

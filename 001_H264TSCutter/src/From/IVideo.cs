@@ -9,9 +9,10 @@ namespace H264TS_Cutter.From
         void SetTrackbar(TrackBar bar);
         void SetScrollbar(ScrollBar bar);
         /// <summary>
-        /// Position is in seconds, not frames; multiply a frame index by TimePerFrame first.
+        /// Position is a frame index, as on the slider that SetTrackbar sets; the player turns it
+        /// into seconds with TimePerFrame.
         /// </summary>
-        void SeekTo(double seekPosition); // in Sekunden
+        void SeekTo(double seekPosition); // Frame-Index
         double GetPosition(); // in Sekunden
         /// <summary>
         /// At 25 frames per second this is 0.04 seconds.

@@ -87,7 +87,7 @@ namespace H264TS_Cutter.TS_v2
             frame.Offset = offset;
             frame.PTS = packet.Pes.getPTS();
             frame.DTS = packet.Pes.getDTS();
-            frame.Type = packet.IsIDR ? FrameType.IDR_Frame : packet.Frame;
+            frame.Type = packet.Frame;
             frames.Add(frame);
           }
           offset = reader.Position;
