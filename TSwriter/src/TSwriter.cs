@@ -143,14 +143,14 @@ namespace TSwriter
         public void SetInitToCurrent()
         {
             initPTS.Clear();
-            foreach (KeyValuePair<long, long> fooKVP in aktPTS)
+            foreach (KeyValuePair<long, long> pidPTS in aktPTS)
             {
-                initPTS.Add(fooKVP.Key, fooKVP.Value);
+                initPTS.Add(pidPTS.Key, pidPTS.Value);
             }
             initDTS.Clear();
-            foreach (KeyValuePair<long, long> fooKVP in aktDTS)
+            foreach (KeyValuePair<long, long> pidDTS in aktDTS)
             {
-                initDTS.Add(fooKVP.Key, fooKVP.Value);
+                initDTS.Add(pidDTS.Key, pidDTS.Value);
             }
             initPCR = aktPCR;
             // Clearing the last-seen counters makes the next packet of every PID advance its
