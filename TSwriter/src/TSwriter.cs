@@ -61,7 +61,7 @@ namespace TSwriter
                 // The split limit is one 188-byte packet below the requested size in MiB, and the
                 // check runs after each write, so a part can end up to one packet over this limit.
                 // Example: splittSize 100 gives 104857600 - 188 = 104857412 bytes.
-                this.splittSize = splittSize * 1048576L - 188L;
+                this.splittSize = splittSize * 1048576L - TransportPacket.TransportPacket.TSPacketLenght;
                 splittNr = 1;
                 binaryWriter = new BinaryWriter(new FileStream(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(filename) ?? "", System.IO.Path.GetFileNameWithoutExtension(filename) + "." + splittNr + System.IO.Path.GetExtension(filename)), FileMode.Create));
             }
@@ -121,8 +121,8 @@ namespace TSwriter
                     SetPTSandDTS(tsPacket);
                 }
                 binaryWriter.Write(tsPacket.TsPacketArray);
-                fileSizeAll += 188;
-                fileSizeCurrent += 188;
+                fileSizeAll += TransportPacket.TransportPacket.TSPacketLenght;
+                fileSizeCurrent += TransportPacket.TransportPacket.TSPacketLenght;
             }
             // After the limit is passed the current part is closed and the next one is named
             // name.N.ext with N counting up from 1.
@@ -166,7 +166,7 @@ namespace TSwriter
                 {
                     // Only streams with ID 224, 189, or a 192 pattern in the top two bits get
                     // their PTS shifted.
-                    if ((aktTP.Pes.StreamID == 224) || (aktTP.Pes.StreamID == 189) || ((aktTP.Pes.StreamID & 192) == 192))
+                    if ((aktTP.Pes.StreamID == 224) || (aktTP.Pes.StreamID == TransportPacket.StreamType.private_stream_1) || ((aktTP.Pes.StreamID & 192) == 192))
                     {
                         // A PID seen for the first time starts its PTS at 270000 and its DTS at
                         // 100000, relative to cutStartPTS and cutStartDTS.
@@ -231,7 +231,7 @@ namespace TSwriter
                     pidContinuityCounter[aktTP.PID]++;
                 }
                 // Continuity counters are 4 bits, so the value wraps from 15 back to 0.
-                if (pidContinuityCounter[aktTP.PID] > 15)
+                if (pidContinuityCounter[aktTP.PID] > TransportPacket.TransportPacket.ContinuityCounterMaxValue)
                 {
                     pidContinuityCounter[aktTP.PID] = 0;
                 }

@@ -194,7 +194,7 @@ namespace TransportPacket
         {
             if (!isPES)
                 return 0;
-            if (PTS_DTS_flags == 0x00 || PTS_DTS_flags == 0x01)
+            if (PTS_DTS_flags == PTS_DTS_flag.no_PTS_or_DTS || PTS_DTS_flags == PTS_DTS_flag.PTS_DTS_flag_forbidden)
                 return 0;
 
             return PTS.getPTSfromBytes(TSarray, pesOffset + 9, false);//36-Bit
@@ -204,7 +204,7 @@ namespace TransportPacket
         {
             if (!isPES)
                 return;
-            if (PTS_DTS_flags == 0x00 || PTS_DTS_flags == 0x01)
+            if (PTS_DTS_flags == PTS_DTS_flag.no_PTS_or_DTS || PTS_DTS_flags == PTS_DTS_flag.PTS_DTS_flag_forbidden)
                 return;
 
             PTS.setPES_PTSField(TSarray, pesOffset + 9, pts);
@@ -224,7 +224,8 @@ namespace TransportPacket
         {
             if (!isPES)
                 return 0;
-            if (PTS_DTS_flags == 0x02 || PTS_DTS_flags == 0x00 || PTS_DTS_flags == 0x01)
+            if (PTS_DTS_flags == PTS_DTS_flag.PTS || PTS_DTS_flags == PTS_DTS_flag.no_PTS_or_DTS ||
+                PTS_DTS_flags == PTS_DTS_flag.PTS_DTS_flag_forbidden)
                 return 0;
 
             return PTS.getPTSfromBytes(TSarray, pesOffset + 14, true);//32-Bit
@@ -234,7 +235,8 @@ namespace TransportPacket
         {
             if (!isPES)
                 return;
-            if (PTS_DTS_flags == 0x02 || PTS_DTS_flags == 0x00 || PTS_DTS_flags == 0x01)
+            if (PTS_DTS_flags == PTS_DTS_flag.PTS || PTS_DTS_flags == PTS_DTS_flag.no_PTS_or_DTS ||
+                PTS_DTS_flags == PTS_DTS_flag.PTS_DTS_flag_forbidden)
                 return;
             PTS.setPES_PTSField(TSarray, pesOffset + 14, dts);
             TSarray[pesOffset + 14] = (byte)(TSarray[pesOffset + 14] & 0x0F);

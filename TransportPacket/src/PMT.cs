@@ -60,7 +60,7 @@ namespace TransportPacket
             int point=tp[offset];
             offset += point+1;
             
-            if(tp.Length != 188)
+            if(tp.Length != TransportPacket.TSPacketLenght)
             {
                 throw new System.ArgumentException("PMT TS-Paket != Paket-Lenght");
             }

@@ -513,7 +513,7 @@ namespace TransportPacket
             
 
             byte[] tsPacket = new byte[TSPacketLenght];
-            tsPacket[0] = 0x47;
+            tsPacket[0] = SyncByte;
             tsPacket[1] = (byte)((pid >> 8) & (0x1F));
             tsPacket[2] = (byte)(pid);
             tsPacket[3] = (byte)(0x20 | cc);

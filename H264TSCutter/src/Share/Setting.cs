@@ -12,9 +12,9 @@ namespace H264TS_Cutter.Share
     {
         /// <summary>
         /// This value is written on every save, and LoadSettings accepts a file only when it reads
-        /// back exactly 111.
+        /// back the program's version, Konstanten.H264Cutter_Version (111).
         /// </summary>
-        private int version = 111;
+        private int version = Konstanten.H264Cutter_Version;
         private Size windowSize = new Size(800, 520);
         private Point windowPos = new Point(0, 0);
         private Point previewPos = new Point(10, 10);
@@ -164,16 +164,15 @@ namespace H264TS_Cutter.Share
                 //アプリケーションがあるディレクトリに設定ファイルを置く
                 String dir = Application.ExecutablePath;
                 dir = Path.GetDirectoryName(dir);
-                String file = Path.Combine(dir, "setting.xml");
+                String file = Path.Combine(dir, Konstanten.ConfigFile);
                 using (FileStream fs = new FileStream(file, FileMode.Open))
                 {
                     //読み込んで逆シリアル化する
                     setting = (Setting)serializer.Deserialize(fs);
                 }
-                // A file whose stored version is not 111 is ignored entirely, so the defaults stay
-                // in effect. Changing this number without changing the field default would make
-                // every saved file unloadable.
-                if (setting.Version == 111)
+                // A file whose stored version is not the program's is ignored entirely, so the
+                // defaults stay in effect.
+                if (setting.Version == Konstanten.H264Cutter_Version)
                 {
                     // This replaces the shared instance. Any reference taken from Instanz before
                     // this point still points at the old object with default values.
@@ -205,7 +204,7 @@ namespace H264TS_Cutter.Share
                 //アプリケーションがあるディレクトリに設定ファイルを置く
                 String dir = Application.ExecutablePath;
                 dir = Path.GetDirectoryName(dir);
-                String file = Path.Combine(dir, "setting.xml");
+                String file = Path.Combine(dir, Konstanten.ConfigFile);
                 // FileMode.Create truncates an existing setting.xml, so a failure partway through
                 // serializing can leave the file incomplete.
                 fs = new FileStream(file, FileMode.Create);
