@@ -160,9 +160,6 @@ namespace H264TS_Cutter
                     // The copy keeps the preview project from sharing the main form's PID list.
                     prjCutPoints.exportedPIDs = (ArrayList)this.parentFenster.ExportedPIDs.Clone();
                 }
-                // This clears only the new project's own list. The next line then points it at the
-                // stored preview list, so that list is not emptied.
-                prjCutPoints.cutPoint.Clear();
                 prjCutPoints.cutPoint = this.previewCutPoints[this.comboList.SelectedIndex];
                 // The preview must come out as one file at the fixed temp path that is played
                 // below; finally sets the split mode back, also after an error.

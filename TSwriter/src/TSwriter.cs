@@ -63,7 +63,7 @@ namespace TSwriter
                 // Example: splittSize 100 gives 104857600 - 188 = 104857412 bytes.
                 this.splittSize = splittSize * 1048576L - TransportPacket.TransportPacket.TSPacketLenght;
                 splittNr = 1;
-                binaryWriter = new BinaryWriter(new FileStream(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(filename) ?? "", System.IO.Path.GetFileNameWithoutExtension(filename) + "." + splittNr + System.IO.Path.GetExtension(filename)), FileMode.Create));
+                binaryWriter = new BinaryWriter(new FileStream(Path.Combine(Path.GetDirectoryName(filename) ?? "", Path.GetFileNameWithoutExtension(filename) + "." + splittNr + Path.GetExtension(filename)), FileMode.Create));
             }
             else
             {
@@ -74,9 +74,7 @@ namespace TSwriter
             this.recalcPTS = recalcPTS;
             this.exportedPIDs = exportedPIDs;
             pidContinuityCounter = new Dictionary<long, byte>();
-            pidContinuityCounter.Clear();
             pidContinuityCounterOld = new Dictionary<long, short>();
-            pidContinuityCounterOld.Clear();
             cutEndPTS = 0;
             cutEndDTS = 0;
             cutStartPTS = 0;
@@ -131,7 +129,7 @@ namespace TSwriter
                 binaryWriter.Flush();
                 binaryWriter.Close();
                 splittNr++;
-                binaryWriter = new BinaryWriter(new FileStream(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(filename) ?? "", System.IO.Path.GetFileNameWithoutExtension(filename) + "." + splittNr + System.IO.Path.GetExtension(filename)), FileMode.Create));
+                binaryWriter = new BinaryWriter(new FileStream(Path.Combine(Path.GetDirectoryName(filename) ?? "", Path.GetFileNameWithoutExtension(filename) + "." + splittNr + Path.GetExtension(filename)), FileMode.Create));
                 fileSizeCurrent = 0;
             }
         }
@@ -179,7 +177,6 @@ namespace TSwriter
                         {
                             aktPTS.Add(aktTP.PID, cutStartPTS);
                         }
-                        aktTP.Pes.getPTS();
                         // New PTS = init + original + addPTS - cutStartPTS. Example: init 270000,
                         // original 900000, addPTS 0, cutStart 900000 gives 270000.
                         aktTP.Pes.setPTS(Math.Abs(initPTS[aktTP.PID] + aktTP.Pes.getPTS() + addPTS - cutStartPTS));

@@ -70,8 +70,6 @@ namespace TransportPacket
                 }
             }
 
-            string str = new string(char_data, 0, char_data.Length);
-
             if (tag == 0x52 && char_data.Length > 5)    //Component Tag
             {
                 lang = new string(char_data, 3, 3);

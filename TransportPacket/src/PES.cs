@@ -163,7 +163,7 @@ namespace TransportPacket
 
             if(PTS_DTS_flags == PTS_DTS_flag.PTS || PTS_DTS_flags == PTS_DTS_flag.PTS_and_DTS)
             {
-                UInt64 pts_h32 = (UInt64)PTS.getPTSfromBytes(TSarray, (pesOffset+9), true);
+                PTS.getPTSfromBytes(TSarray, (pesOffset+9), true);
 
                 if(PTS_DTS_flags == PTS_DTS_flag.PTS_and_DTS)
                 {
@@ -183,9 +183,6 @@ namespace TransportPacket
                         return;
                     }
                 }
-
-                byte[] help = new byte[5];
-                PTS.setPES_PTSField(help, 0, (long)pts_h32);
             }
         }
 

@@ -166,8 +166,8 @@ namespace TransportPacket
             pid[1] = TSPacketArray[2];        //kein Einfluss auf Laenge
             lPID = (((pid[0]) << 8) | pid[1]);
 
-            transportScramblingControl = (byte)((byte)(TSPacketArray[3] >> 6));
-            adaptationFieldControl = (byte)((byte)((byte)(TSPacketArray[3] << 2) >> 6));
+            transportScramblingControl = (byte)(TSPacketArray[3] >> 6);
+            adaptationFieldControl = (byte)((byte)(TSPacketArray[3] << 2) >> 6);
             continuityCounter = (byte)(TSPacketArray[3] & 0x0F);  //kein Einfluss auf Laenge
 
             if (adaptationFieldControl == AdaptationField.payload_only)

@@ -213,8 +213,7 @@ namespace H264TS_Cutter.From
         }
         else
         {
-          Size defaultBildSize = video.DefaultSize;
-          return defaultBildSize.Width;
+          return video.DefaultSize.Width;
         }
       }
     }
@@ -229,8 +228,7 @@ namespace H264TS_Cutter.From
         }
         else
         {
-          Size defaultBildSize = video.DefaultSize;
-          return defaultBildSize.Height;
+          return video.DefaultSize.Height;
         }
       }
     }
