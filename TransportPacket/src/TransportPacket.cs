@@ -215,9 +215,9 @@ namespace TransportPacket
                     //testen auf PTS
                     if(Adaptation_field_extension_flag)
                     {
-                       //jump over fields begining with adaption_extension_field_lenth (per defintion 6 byte)
+                       //jump over fields begining with adaptation_field_extension_length (per defintion 6 byte)
                        //avoid problems in transmitting audio streams with presentation_time_stamp (PTS) in section
-                       //NOTE: transmitting_apparatus reduces the size of adaptation_field_extensive_length by one byte
+                       //NOTE: transmitting_apparatus reduces the size of adaptation_field_extension_length by one byte
                        //check flags identify the presentation_time_stamp 
                         int offsetPTS = 6;
 
